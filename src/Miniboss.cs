@@ -3,7 +3,7 @@ using UnityEngine;
 /// <summary>
 /// Bosses skip patrol: they start alert, then run their own action states through doBehaviour.
 /// </summary>
-public abstract class Miniboss : Enemy
+public abstract class Miniboss : Boss
 {
 	protected float nextActionChange;
 	protected float[] actionChangeLimits = {5, 10};

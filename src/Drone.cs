@@ -1,0 +1,6 @@
+/// <summary>
+/// Flying enemies; ExplodingDrone is one.
+/// </summary>
+public abstract class Drone : Enemy
+{
+}
