@@ -60,10 +60,10 @@ public class BattleGround : Room
     void Start()
     {
         // selecting region to spawn teleporter in
-        xMin = -width / 2f + transform.localPosition.x + 2;
-        xMax = width / 2f + transform.localPosition.x - 2; ;
-        yMin = -height / 2f + transform.localPosition.y + 2;
-        yMax = height / 2f + transform.localPosition.y - 2;
+        xMin = -width / 2f + 2;
+        xMax = width / 2f - 2; ;
+        yMin = -height / 2f + 2;
+        yMax = height / 2f - 2;
         player = GameObject.FindGameObjectWithTag("Player").GetComponent<Rigidbody2D>();
 
         // setting floor tile and wall tile
@@ -241,10 +241,6 @@ public class BattleGround : Room
             while (!good && counter2 < max2) {
                 counter2 += 1;
                 good = true;
-                // xMin/xMax already include the room's local offset and a 2-unit margin, and
-                // transform.position is added again here, so the spot is offset by the room
-                // position twice; keep this consistent with the other spawners before changing
-                // either.
                 float x = (int)Random.Range(xMin + 1, xMax - 1) + transform.position.x;
 
                 float y = (int)Random.Range(yMin + 1, yMax - 1) + transform.position.y;
@@ -269,9 +265,8 @@ public class BattleGround : Room
                     // so they don't spawn on top of the teleporter.
                     string tName = t.name;
                     // A tile counts as floor when it is the level's floor tile or its name starts
-                    // with "floor"; a tile name shorter than 5 characters that is not the floor
-                    // tile makes Substring throw.
-                    if (tName != floorTile.name && tName.Substring(0, 5) != "floor") {good = false;}
+                    // with "floor".
+                    if (tName != floorTile.name && !tName.StartsWith("floor")) {good = false;}
                 }
             }
             enemyPos.Add(ePos);
@@ -436,7 +431,7 @@ public class BattleGround : Room
                     // they spawn on the teleporter. To avoid this, treat the teleporter tile as off-limits
                     // so they don't spawn on top of the teleporter.
                     string tName = t.name;
-                    if (tName != floorTile.name && tName.Substring(0, 5) != "floor") {good = false;}
+                    if (tName != floorTile.name && !tName.StartsWith("floor")) {good = false;}
 
                     // don't let them spawn on top of other enemies or barrels
                     foreach (Vector2 p in enemyPos) {
@@ -499,7 +494,7 @@ public class BattleGround : Room
 
                     // only spawn barrels on floor tiles
                     string tName = t.name;
-                    if (tName != floorTile.name && tName.Substring(0, 5) != "floor") {good = false;}
+                    if (tName != floorTile.name && !tName.StartsWith("floor")) {good = false;}
 
                     // don't allow spawning barrels next to each other
                     foreach (Vector2 p in barrelPos) {
@@ -553,7 +548,7 @@ public class BattleGround : Room
 
                     // only spawn barrels on floor tiles
                     string tName = t.name;
-                    if (tName != floorTile.name && tName.Substring(0, 5) != "floor") {good = false;}
+                    if (tName != floorTile.name && !tName.StartsWith("floor")) {good = false;}
 
                     // spawn inside 2x2 grid
                     bPos += new Vector2(0.5f, 0.5f);
@@ -623,7 +618,7 @@ public class BattleGround : Room
             Tile t = tileMap.GetTile<Tile>(tileMap.WorldToCell(tilePos));
             if (t == null) { isPlaceable = false; } else {
                 string tName = t.name;
-                if (tName != floorTile.name && tName.Substring(0, 5) != "floor") {isPlaceable = false;}
+                if (tName != floorTile.name && !tName.StartsWith("floor")) {isPlaceable = false;}
             }
         }
         if (isPlaceable == false) { Debug.Log("exit tile failed to be created."); }
