@@ -1,0 +1,139 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class EnemyTests
+{
+    /// <summary>
+    /// A battle room with no enemies of its own, entered by the player at (11.5, 0.5).
+    /// </summary>
+    static BattleGround EmptyRoom() {
+        BattleGround arena = Setup.Level(Scenes.DronePrefab(), 0, Setup.Default);
+        Setup.Enter(11.5f, 0.5f);
+        return arena;
+    }
+
+    static string State(Enemy enemy) => Setup.Get<string>(enemy, "state");
+
+    static int ActiveBullets() {
+        return BulletPool.Instance.transform.Cast<Transform>().Count(bullet => bullet.name.StartsWith("EnemyBullet") && bullet.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void PatrolTurnsAlertOnSightThenChasesAlongAPathAndFires() {
+        BattleGround arena = EmptyRoom();
+        Gunner gunner = Setup.Place<Gunner>(Setup.GunnerPrefab(), arena, 16.5f, 6.5f);
+        Engine.Frame();
+        Engine.Frame();
+        Assert.Equal("ALERT", State(gunner));
+        Engine.Run(1);
+        Assert.Equal("CHASE", State(gunner));
+        float before = (gunner.GetComponent<Rigidbody2D>().position - Setup.Hero.position).magnitude;
+        Engine.Run(1);
+        Assert.NotEmpty(Setup.Get<List<Vector2>>(gunner, "path"));
+        Assert.True((gunner.GetComponent<Rigidbody2D>().position - Setup.Hero.position).magnitude < before - 1);
+        Assert.True(ActiveBullets() >= 2);
+    }
+
+    [Fact]
+    public void PatrolTurnsAlertAfterItsTimeoutWithoutSight() {
+        BattleGround arena = EmptyRoom();
+        Engine.Set(LevelInfo.Instance, "enemySight", 0f);
+        Gunner gunner = Setup.Place<Gunner>(Setup.GunnerPrefab(), arena, 16.5f, 6.5f);
+        Engine.Run(9.8f);
+        Assert.Equal("PATROL", State(gunner));
+        Engine.Run(0.4f);
+        Assert.Equal("ALERT", State(gunner));
+    }
+
+    [Fact]
+    public void ADeadEnemyPaysEssenceRestoresForceAndLeavesTheRoom() {
+        BattleGround arena = Setup.Level(Setup.GunnerPrefab(), 0.5f, Setup.Default);
+        Setup.Enter();
+        Engine.Frame();
+        GameObject first = arena.getEnemies()[0];
+        first.GetComponent<Enemy>().getHit(8);
+        Assert.Equal(30 + 30, PlayerStats.Instance.PlayerEssence);
+        Assert.Equal(10f, Setup.Get<float>(LevelInfo.Instance, "playerForce"));
+        Assert.DoesNotContain(first, arena.getEnemies());
+        Assert.False(first.GetComponent<CircleCollider2D>().enabled);
+        // later hits on the dead enemy change nothing
+        first.GetComponent<Enemy>().getHit(8);
+        Assert.Equal(60, PlayerStats.Instance.PlayerEssence);
+        Engine.Run(0.9f);
+        Assert.True(first == null);
+
+        PlayerStats.Instance.unlockSkill(SkillTree.Skill.KillRefresh);
+        arena.getEnemies()[0].GetComponent<Enemy>().getHit(8);
+        Assert.Equal(60 + 60, PlayerStats.Instance.PlayerEssence);
+    }
+
+    [Fact]
+    public void AnEnemyDiesOffTheFloorAndHurtsThePlayerItTouches() {
+        BattleGround arena = EmptyRoom();
+        Engine.Set(LevelInfo.Instance, "enemySight", 0f);
+        Gunner onWall = Setup.Place<Gunner>(Setup.GunnerPrefab(), arena, 10.5f, 6.5f);
+        Gunner toucher = Setup.Place<Gunner>(Setup.GunnerPrefab(), arena, 16.5f, 6.5f);
+        Engine.Run(0.1f);
+        Assert.DoesNotContain(onWall.gameObject, arena.getEnemies());
+        Assert.Contains(toucher.gameObject, arena.getEnemies());
+        int health = LevelInfo.Instance.getPlayerHealth();
+        toucher.GetComponent<Rigidbody2D>().position = Setup.Hero.position + new Vector2(0.5f, 0);
+        Engine.Frame();
+        Assert.Equal(health - 1, LevelInfo.Instance.getPlayerHealth());
+    }
+
+    [Fact]
+    public void AHitDroneExplodesOnWhatIsNearAndLeavesSoot() {
+        BattleGround arena = EmptyRoom();
+        Engine.Set(LevelInfo.Instance, "enemySight", 0f);
+        ExplodingDrone drone = Setup.Place<ExplodingDrone>(Scenes.DronePrefab(), arena, 12.5f, 1.5f);
+        Gunner near = Setup.Place<Gunner>(Setup.GunnerPrefab(), arena, 13.5f, 2.5f);
+        Gunner far = Setup.Place<Gunner>(Setup.GunnerPrefab(), arena, 16.5f, 4.5f);
+        GameObject barrel = Object.Instantiate(LevelInfo.Instance.barrelPrefabs[0], new Vector3(12.5f, 3), Quaternion.identity);
+        barrel.transform.SetParent(arena.transform);
+        Engine.Set(barrel.GetComponent<Object>(), "health", 20);
+        Engine.Frame();
+        int health = LevelInfo.Instance.getPlayerHealth();
+        GameObject droneObject = drone.gameObject;
+        drone.getHit(1);
+        Assert.False(drone.gameObject.activeSelf);
+        Engine.Run(0.3f);
+        Assert.Equal(health - 1, LevelInfo.Instance.getPlayerHealth());
+        Assert.Equal(8 - 5, Setup.Get<int>(near, "health"));
+        Assert.Equal(8, Setup.Get<int>(far, "health"));
+        Assert.True(barrel.GetComponent<Rigidbody2D>().velocity.y > 0);
+        Assert.NotNull(GameObject.Find("Soot(Clone)"));
+        Assert.True(droneObject == null);
+        Assert.DoesNotContain(droneObject, arena.getEnemies());
+    }
+
+    [Fact]
+    public void TheMinigunTrooperShootsReloadsAndBursts() {
+        MinibossManager manager = Scenes.Boss();
+        Enemy trooper = manager.boss.GetComponent<Enemy>();
+        Random.InitState(1);
+        Engine.Run(6.2f);
+        List<(float time, string state)> changes = new List<(float, string)>();
+        for (int i = 0; i < 1000; i++) {
+            Engine.Frame();
+            if (changes.Count == 0 || changes.Last().state != State(trooper)) {
+                changes.Add((Time.time, State(trooper)));
+            }
+        }
+        for (int i = 0; i + 1 < changes.Count; i++) {
+            if (changes[i].state == "SHOOT") {
+                Assert.Equal(4, changes[i + 1].time - changes[i].time, 0.05);
+                Assert.Equal("RELOAD", changes[i + 1].state);
+            } else if (changes[i].state == "RELOAD") {
+                Assert.Contains(changes[i + 1].state, new[] { "SHOOT", "BURST" });
+            }
+        }
+        Assert.Contains(changes, change => change.state == "SHOOT");
+        Assert.Contains(changes, change => change.state == "BURST");
+        int essence = PlayerStats.Instance.PlayerEssence;
+        trooper.getHit(100);
+        Assert.Equal(essence + 20, PlayerStats.Instance.PlayerEssence);
+    }
+}
