@@ -17,6 +17,8 @@ public class BossTests
         Engine.Run(1.6f);
         Assert.False(LevelInfo.Instance.getPaused());
         Assert.True(manager.bossWeapon.activeSelf);
+        Engine.Frame();
+        Assert.Equal(manager.player.transform.position, manager.cameraTarget.transform.position);
         Engine.Run(2.5f);
         Assert.Contains(BulletPool.Instance.transform.Cast<Transform>(), bullet => bullet.gameObject.activeSelf);
 

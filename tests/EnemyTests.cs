@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using Cinemachine;
 using UnityEngine;
 using Xunit;
 
@@ -49,12 +50,17 @@ public class EnemyTests
 
     [Fact]
     public void ADeadEnemyPaysEssenceRestoresForceAndLeavesTheRoom() {
-        BattleGround arena = Setup.Level(Setup.GunnerPrefab(), 0.5f, Setup.Default);
+        GameObject prefab = Setup.GunnerPrefab();
+        Engine.Set(prefab.GetComponent<Gunner>(), "indDrops", new[] {
+            new LevelInfo.ItemDrop { prefab = Scenes.Effect("Heart"), chance = 1 }, new LevelInfo.ItemDrop { prefab = Scenes.Effect("Coin"), chance = 0 } });
+        BattleGround arena = Setup.Level(prefab, 0.5f, Setup.Default);
         Setup.Enter();
         Engine.Frame();
         GameObject first = arena.getEnemies()[0];
         first.GetComponent<Enemy>().getHit(8);
         Assert.Equal(30 + 30, PlayerStats.Instance.PlayerEssence);
+        Assert.Equal(first.transform.position, GameObject.Find("Heart(Clone)").transform.position);
+        Assert.Null(GameObject.Find("Coin(Clone)"));
         Assert.Equal(10f, Setup.Get<float>(LevelInfo.Instance, "playerForce"));
         Assert.DoesNotContain(first, arena.getEnemies());
         Assert.False(first.GetComponent<CircleCollider2D>().enabled);
@@ -97,15 +103,18 @@ public class EnemyTests
         Engine.Frame();
         int health = LevelInfo.Instance.getPlayerHealth();
         GameObject droneObject = drone.gameObject;
+        CinemachineBasicMultiChannelPerlin noise = GameObject.Find("Virtual Camera").GetComponent<CinemachineVirtualCamera>().GetCinemachineComponent<CinemachineBasicMultiChannelPerlin>();
         drone.getHit(1);
         Assert.False(drone.gameObject.activeSelf);
-        Engine.Run(0.3f);
+        Assert.Equal(6, noise.m_AmplitudeGain);
+        Engine.Run(0.4f);
         Assert.Equal(health - 1, LevelInfo.Instance.getPlayerHealth());
         Assert.Equal(8 - 5, Setup.Get<int>(near, "health"));
         Assert.Equal(8, Setup.Get<int>(far, "health"));
         Assert.True(barrel.GetComponent<Rigidbody2D>().velocity.y > 0);
         Assert.NotNull(GameObject.Find("Soot(Clone)"));
         Assert.True(droneObject == null);
+        Assert.Equal(0, noise.m_AmplitudeGain);
         Assert.DoesNotContain(droneObject, arena.getEnemies());
     }
 
