@@ -101,10 +101,10 @@ public static class Program
         Enemy trooper = manager.boss.GetComponent<Enemy>();
         Watch("level paused", () => LevelInfo.Instance.getPaused());
         Watch("player health", () => LevelInfo.Instance.getPlayerHealth());
-        Watch("boss health bar", () => $"{(int)manager.bossHealth.value / 10 * 10} and more of {manager.bossHealth.maxValue}");
+        Watch("boss health bar", () => $"{(int)manager.bossHealth.value / 10 * 10}+ of {manager.bossHealth.maxValue}");
         Watch("boss weapon shown", () => manager.bossWeapon != null && manager.bossWeapon.activeSelf);
         Watch("trooper", () => trooper != null ? State(trooper) : "destroyed");
-        Watch("enemy bullets flying", () => {
+        Watch("enemy bullets flying, at least", () => {
             int flying = 0;
             foreach (Transform bullet in BulletPool.Instance.transform) {
                 flying += bullet.gameObject.activeSelf && bullet.name.StartsWith("EnemyBullet") ? 1 : 0;
