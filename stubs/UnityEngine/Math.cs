@@ -72,7 +72,6 @@ public struct Quaternion
 {
     private float angle;
     public static Quaternion identity => new Quaternion();
-    public static Quaternion Euler(float x, float y, float z) => new Quaternion { eulerAngles = new Vector3(x, y, z) };
     /// <summary>Only z counts, kept in 0..360.</summary>
     public Vector3 eulerAngles
     {

@@ -88,7 +88,6 @@ public sealed class GameObject : Object
     public Component GetComponentInChildren(System.Type type, bool includeInactive = false) => Tree(includeInactive).FirstOrDefault(type.IsInstanceOfType);
     public Component[] GetComponentsInChildren(System.Type type, bool includeInactive = false) => Tree(includeInactive).Where(type.IsInstanceOfType).ToArray();
     public T GetComponentInChildren<T>() => Tree(false).OfType<T>().FirstOrDefault();
-    public T[] GetComponentsInChildren<T>() => Tree(false).OfType<T>().ToArray();
 
     public static GameObject Find(string name) => Engine.scene.FirstOrDefault(go => go.name == name && go.activeInHierarchy);
     public static GameObject FindGameObjectWithTag(string tag) => Engine.scene.FirstOrDefault(go => go.tag == tag && go.activeInHierarchy);
@@ -106,7 +105,6 @@ public class Component : Object
     public T GetComponent<T>() => gameObject.GetComponent<T>();
     public T[] GetComponents<T>() => gameObject.GetComponents<T>();
     public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>();
-    public T[] GetComponentsInChildren<T>() => gameObject.GetComponentsInChildren<T>();
     public Component GetComponentInChildren(System.Type type, bool includeInactive = false) => gameObject.GetComponentInChildren(type, includeInactive);
     public Component[] GetComponentsInChildren(System.Type type, bool includeInactive = false) => gameObject.GetComponentsInChildren(type, includeInactive);
 }
@@ -159,7 +157,7 @@ public class Transform : Component, IEnumerable
         eulerAngles += new Vector3(0, 0, angle);
     }
 
-    public Transform parent { get => parentTransform; set => SetParent(value); }
+    public Transform parent => parentTransform;
     public int childCount => children.Count;
     public Transform GetChild(int index) => children[index];
     public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();

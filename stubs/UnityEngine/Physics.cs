@@ -77,7 +77,6 @@ public struct RaycastHit2D
 {
     public Collider2D collider;
     public float distance;
-    public Vector2 point;
 }
 
 public class Collision2D
@@ -108,7 +107,7 @@ public static class Physics2D
             if (!queriesStartInColliders && c.Contains(origin)) continue;
             float t = c.RayEntry(origin, d);
             if (t >= 0 && t <= distance && (hit.collider == null || t < hit.distance))
-                hit = new RaycastHit2D { collider = c, distance = t, point = origin + d * t };
+                hit = new RaycastHit2D { collider = c, distance = t };
         }
         return hit;
     }

@@ -25,7 +25,6 @@ namespace UnityEngine
         public string CurrentState => state;
         public void Play(string stateName) { state = stateName; }
         public void SetFloat(string name, float value) { floats[name] = value; }
-        public float GetFloat(string name) => floats.TryGetValue(name, out float v) ? v : 0;
     }
 
     public class AudioSource : Behaviour
