@@ -126,7 +126,11 @@ public static class Program
             }
             Frame();
         }
-        Say($"summary: level paused {LevelInfo.Instance.getPaused()}, player health {LevelInfo.Instance.getPlayerHealth()}, " +
+        // the room clears a second of game time after the trooper dies, once the pause has ended
+        for (int i = 0; i < 60; i++) {
+            Frame();
+        }
+        Say($"summary: room {manager.bossRoom.GetComponent<RoomManager>().getState()}, level paused {LevelInfo.Instance.getPaused()}, player health {LevelInfo.Instance.getPlayerHealth()}, " +
             $"essence {PlayerStats.Instance.PlayerEssence}, door open {!manager.door.GetComponent<BoxCollider2D>().enabled}");
     }
 

@@ -17,6 +17,7 @@ public class MinibossManager : BossManager {
         player = GameObject.Find("hero1");
         Pathfinding.Instance.generateArray(bossRoom.transform.Find("Minimap").GetComponent<UnityEngine.Tilemaps.Tilemap>()); 
         boss.GetComponent<Boss>().setHealth((int) bossHealth.maxValue);
+        boss.transform.parent.GetComponent<BattleGround>().getEnemies().Add(boss);
         boss.GetComponent<Animator>().SetFloat("faceDir", 1f);
         bossWeapon = boss.transform.Find("FireObject").gameObject;
         bossWeapon.SetActive(false);

@@ -21,6 +21,9 @@ public class BossTests
         Assert.Equal(manager.player.transform.position, manager.cameraTarget.transform.position);
         Engine.Run(2.5f);
         Assert.Contains(BulletPool.Instance.transform.Cast<Transform>(), bullet => bullet.gameObject.activeSelf);
+        RoomManager room = manager.bossRoom.GetComponent<RoomManager>();
+        Assert.Equal("ACTIVE", room.getState());
+        Assert.Null(GameObject.Find("Exit(Clone)"));
 
         LevelInfo.Instance.getHealed(-4);
         manager.boss.GetComponent<Enemy>().getHit(30);
@@ -33,5 +36,8 @@ public class BossTests
         Assert.Equal(PlayerStats.Instance.PlayerHealth, LevelInfo.Instance.getPlayerHealth());
         Assert.False(LevelInfo.Instance.getPaused());
         Assert.True(manager.unknown.activeSelf);
+        Engine.Run(1);
+        Assert.Equal("IDLE", room.getState());
+        Assert.NotNull(GameObject.Find("Exit(Clone)"));
     }
 }
