@@ -49,6 +49,34 @@ public class EnemyTests
     }
 
     [Fact]
+    public void APushHoldsTheEnemyAndItsAggroCanBeDroppedAndGained() {
+        BattleGround arena = EmptyRoom();
+        Engine.Set(LevelInfo.Instance, "enemySight", 0f);
+        Gunner gunner = Setup.Place<Gunner>(Setup.GunnerPrefab(), arena, 16.5f, 3.5f);
+        Rigidbody2D body = gunner.GetComponent<Rigidbody2D>();
+        Engine.Frame();
+        gunner.forcePush(new Vector2(2, 0));
+        Engine.Run(0.9f);
+        // only the drag slows the push: patrolling at the gunner's speed of 0 would stop it
+        Assert.True(body.velocity.x > 0);
+        Engine.Run(0.2f);
+        Assert.Equal(Vector2.zero, body.velocity);
+
+        gunner.getHit(5);
+        Assert.False(gunner.inOneKillRange());
+        Engine.Run(0.3f);
+        Assert.Equal("CHASE", State(gunner));
+        arena.dropAggro();
+        Engine.Frame();
+        Assert.Equal("PATROL", State(gunner));
+        gunner.gainAggro();
+        Engine.Frame();
+        Assert.Equal("ALERT", State(gunner));
+        gunner.getHit(1);
+        Assert.True(gunner.inOneKillRange());
+    }
+
+    [Fact]
     public void ADeadEnemyPaysEssenceRestoresForceAndLeavesTheRoom() {
         GameObject prefab = Setup.GunnerPrefab();
         Engine.Set(prefab.GetComponent<Gunner>(), "indDrops", new[] {

@@ -82,6 +82,13 @@ public class PlayerTests
         Engine.Run(0.4f);
         Assert.Equal(5, stats.PlayerSpeed);
         Assert.Equal(0, stats.DodgeChance);
+
+        stats.unlockSkill(Skill.KillRefresh);
+        stats.addItem(ItemManager.RelicType.Gear);
+        stats.clearStats();
+        Assert.Empty(stats.unlockedSkills);
+        Assert.Equal(0, stats.PlayerEssence);
+        Assert.Equal(new[] { ItemManager.RelicType.Gear }, stats.inventory);
     }
 
     [Fact]
