@@ -99,6 +99,7 @@ public static class Program
     static void Boss() {
         MinibossManager manager = Scenes.Boss();
         Enemy trooper = manager.boss.GetComponent<Enemy>();
+        RoomManager room = manager.bossRoom.GetComponent<RoomManager>();
         Watch("level paused", () => LevelInfo.Instance.getPaused());
         Watch("player health", () => LevelInfo.Instance.getPlayerHealth());
         Watch("boss health bar", () => $"{(int)manager.bossHealth.value / 10 * 10}+ of {manager.bossHealth.maxValue}");
@@ -113,7 +114,7 @@ public static class Program
         });
         Watch("door open", () => !manager.door.GetComponent<BoxCollider2D>().enabled);
         Watch("\"unknown\" shown", () => manager.unknown.activeSelf);
-        Watch("boss room", () => manager.bossRoom.GetComponent<RoomManager>().getState());
+        Watch("boss room", () => room.getState());
         Watch("exit", () => GameObject.Find("Exit(Clone)")?.transform.position);
         int shots = 0;
         while (frames < 2000 && !manager.unknown.activeSelf) {
@@ -130,7 +131,7 @@ public static class Program
         for (int i = 0; i < 60; i++) {
             Frame();
         }
-        Say($"summary: room {manager.bossRoom.GetComponent<RoomManager>().getState()}, level paused {LevelInfo.Instance.getPaused()}, player health {LevelInfo.Instance.getPlayerHealth()}, " +
+        Say($"summary: room {room.getState()}, level paused {LevelInfo.Instance.getPaused()}, player health {LevelInfo.Instance.getPlayerHealth()}, " +
             $"essence {PlayerStats.Instance.PlayerEssence}, door open {!manager.door.GetComponent<BoxCollider2D>().enabled}");
     }
 

@@ -15,6 +15,15 @@ public class EnemyTests
         return arena;
     }
 
+    /// <summary>
+    /// The empty room, where the enemies placed next can't see the player.
+    /// </summary>
+    static BattleGround BlindRoom() {
+        BattleGround arena = EmptyRoom();
+        Engine.Set(LevelInfo.Instance, "enemySight", 0f);
+        return arena;
+    }
+
     static string State(Enemy enemy) => Setup.Get<string>(enemy, "state");
 
     static int ActiveBullets() {
@@ -39,8 +48,7 @@ public class EnemyTests
 
     [Fact]
     public void PatrolTurnsAlertAfterItsTimeoutWithoutSight() {
-        BattleGround arena = EmptyRoom();
-        Engine.Set(LevelInfo.Instance, "enemySight", 0f);
+        BattleGround arena = BlindRoom();
         Gunner gunner = Setup.Place<Gunner>(Setup.GunnerPrefab(), arena, 16.5f, 6.5f);
         Engine.Run(9.8f);
         Assert.Equal("PATROL", State(gunner));
@@ -50,8 +58,7 @@ public class EnemyTests
 
     [Fact]
     public void APushHoldsTheEnemyAndItsAggroCanBeDroppedAndGained() {
-        BattleGround arena = EmptyRoom();
-        Engine.Set(LevelInfo.Instance, "enemySight", 0f);
+        BattleGround arena = BlindRoom();
         Gunner gunner = Setup.Place<Gunner>(Setup.GunnerPrefab(), arena, 16.5f, 3.5f);
         Rigidbody2D body = gunner.GetComponent<Rigidbody2D>();
         Engine.Frame();
@@ -105,8 +112,7 @@ public class EnemyTests
 
     [Fact]
     public void AnEnemyDiesOffTheFloorAndHurtsThePlayerItTouches() {
-        BattleGround arena = EmptyRoom();
-        Engine.Set(LevelInfo.Instance, "enemySight", 0f);
+        BattleGround arena = BlindRoom();
         Gunner onWall = Setup.Place<Gunner>(Setup.GunnerPrefab(), arena, 10.5f, 6.5f);
         Gunner toucher = Setup.Place<Gunner>(Setup.GunnerPrefab(), arena, 16.5f, 6.5f);
         Engine.Run(0.1f);
@@ -120,8 +126,7 @@ public class EnemyTests
 
     [Fact]
     public void AHitDroneExplodesOnWhatIsNearAndLeavesSoot() {
-        BattleGround arena = EmptyRoom();
-        Engine.Set(LevelInfo.Instance, "enemySight", 0f);
+        BattleGround arena = BlindRoom();
         ExplodingDrone drone = Setup.Place<ExplodingDrone>(Scenes.DronePrefab(), arena, 12.5f, 1.5f);
         Gunner near = Setup.Place<Gunner>(Setup.GunnerPrefab(), arena, 13.5f, 2.5f);
         Gunner far = Setup.Place<Gunner>(Setup.GunnerPrefab(), arena, 16.5f, 4.5f);
