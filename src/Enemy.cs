@@ -457,8 +457,9 @@ public abstract class Enemy : MonoBehaviour
 	}
 	
 	public void forcePush(Vector2 velocity){
-		// Cancels a pending stopDying or flipBack as well.
-		CancelInvoke();
+		// Cancels a pending flipBack as well; a pending stopDying still runs, so a hurt enemy
+		// recovers once the push ends.
+		CancelInvoke("flipBack");
 		immobilize();
 		GetComponent<Rigidbody2D>().velocity = velocity;
 	}

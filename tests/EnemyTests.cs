@@ -62,6 +62,8 @@ public class EnemyTests
         Gunner gunner = Setup.Place<Gunner>(Setup.GunnerPrefab(), arena, 16.5f, 3.5f);
         Rigidbody2D body = gunner.GetComponent<Rigidbody2D>();
         Engine.Frame();
+        // a hit just before the push: the stun it starts must still wear off
+        gunner.getHit(1, false);
         gunner.forcePush(new Vector2(2, 0));
         Engine.Run(0.9f);
         // only the drag slows the push: patrolling at the gunner's speed of 0 would stop it
@@ -69,7 +71,7 @@ public class EnemyTests
         Engine.Run(0.2f);
         Assert.Equal(Vector2.zero, body.velocity);
 
-        gunner.getHit(5);
+        gunner.getHit(4);
         Assert.False(gunner.inOneKillRange());
         Engine.Run(0.3f);
         Assert.Equal("CHASE", State(gunner));

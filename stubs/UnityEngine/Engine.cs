@@ -190,7 +190,7 @@ public static class Engine
 
     internal static void AddInvoke(MonoBehaviour owner, string method, float t) => invokes.Add((owner, method, now + t));
 
-    internal static void CancelInvokes(MonoBehaviour owner) => invokes.RemoveAll(i => ReferenceEquals(i.owner, owner));
+    internal static void CancelInvokes(MonoBehaviour owner, string method = null) => invokes.RemoveAll(i => ReferenceEquals(i.owner, owner) && (method == null || i.method == method));
 
     internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
     {

@@ -119,6 +119,7 @@ public class MonoBehaviour : Behaviour
 {
     public void Invoke(string methodName, float time) => Engine.AddInvoke(this, methodName, time);
     public void CancelInvoke() => Engine.CancelInvokes(this);
+    public void CancelInvoke(string methodName) => Engine.CancelInvokes(this, methodName);
     public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
     public void StopAllCoroutines() => Engine.StopCoroutines(this);
 }
