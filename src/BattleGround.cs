@@ -61,7 +61,7 @@ public class BattleGround : Room
     {
         // selecting region to spawn teleporter in
         xMin = -width / 2f + 2;
-        xMax = width / 2f - 2; ;
+        xMax = width / 2f - 2;
         yMin = -height / 2f + 2;
         yMax = height / 2f - 2;
         player = GameObject.FindGameObjectWithTag("Player").GetComponent<Rigidbody2D>();

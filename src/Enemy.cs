@@ -474,7 +474,6 @@ public abstract class Enemy : MonoBehaviour
 		GameObject splinters = Instantiate(brokenPrefabs[spawnIndex], transform.position, transform.rotation);
 		Vector2 pushVelocity = GetComponent<Rigidbody2D>().velocity;
 		foreach(Transform child in splinters.transform){
-			Component body = (Component)child;
 			float xForce = 0;
 			float yForce = 0;
 			if(velocity != null){
@@ -486,14 +485,14 @@ public abstract class Enemy : MonoBehaviour
 				xForce = Random.Range(-2f, 2f);
 				yForce = Random.Range(-2f, 2f);
 			}
-			body.GetComponent<Rigidbody2D>().velocity = new Vector2(xForce, yForce) + pushVelocity * 0.5f;
+			child.GetComponent<Rigidbody2D>().velocity = new Vector2(xForce, yForce) + pushVelocity * 0.5f;
 			float rotationForce = 0;
 			if(velocity != null){
 				rotationForce = Random.Range(-velocity.Value.magnitude, velocity.Value.magnitude);
 			}else{
 				rotationForce = Random.Range(-2f, 2f);
 			}
-			body.GetComponent<Rigidbody2D>().angularVelocity = (rotationForce * 10);
+			child.GetComponent<Rigidbody2D>().angularVelocity = rotationForce * 10;
 		}
 		int brokenIndex = Random.Range(0, splinters.transform.childCount);
 		// Removes one random piece so the debris pattern varies.

@@ -49,7 +49,7 @@ public class ExplodingDrone : Drone
 		List<GameObject> hitObjects = new List<GameObject>();
 		// Every collider within radius 2 on all layers; hitObjects keeps an object with several
 		// colliders from being hit more than once.
-		foreach(Collider2D hit in Physics2D.OverlapCircleAll(transform.position, 2, (-1))){
+		foreach(Collider2D hit in Physics2D.OverlapCircleAll(transform.position, 2, -1)){
 			if(hitObjects.IndexOf(hit.gameObject) == -1){
 				if(hit.gameObject.tag == "Player"){
 					hit.gameObject.GetComponent<PlayerController>().getHit();

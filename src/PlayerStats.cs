@@ -189,7 +189,7 @@ public class PlayerStats : MonoBehaviour
     /// </summary>
     public float PlayerSpeed{
         get {
-            float speed = (float) baseSpeed;
+            float speed = baseSpeed;
             if(isUnlocked(SkillTree.Skill.MovementIII))
                 speed *= 1.5f;
             else if(isUnlocked(SkillTree.Skill.MovementII))
